@@ -878,4 +878,7 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
         // cache key for the background brushes - recreated only when opacity/colours change
         private int bgBrushKey = int.MinValue;
     }
+
+    // candle size for the Trend Scalper: HighToLow = full candle range, Body = open to close
+    public enum TSTrendScalperSizeMode { HighToLow, Body }
 }
