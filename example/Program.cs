@@ -141,8 +141,7 @@ public static class Program
         Console.WriteLine("chart: {0} bars, {1} px apart, panel {2} px high", bars.Count, control.BarSpacing, scale.Panel.H);
         foreach (Shape s in ind.RenderTarget.Shapes)
         {
-            SharpDX.Color c = s.Brush.Color;
-            string colour = string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", c.A, c.R, c.G, c.B);
+            string colour = s.Brush.ToString();
             int bar = (int)Math.Round(s.Points[0].X / control.BarSpacing) - 1;
             if (s.Kind == "rectangle")
             {

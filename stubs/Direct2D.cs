@@ -23,6 +23,8 @@ namespace SharpDX.Direct2D1
         public bool IsDisposed { get; private set; }
 
         public void Dispose() { IsDisposed = true; }
+
+        public override string ToString() { return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", Color.A, Color.R, Color.G, Color.B); }
     }
 
     public struct Ellipse

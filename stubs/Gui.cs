@@ -8,25 +8,20 @@ namespace NinjaTrader.Gui
 {
     public enum PlotStyle { Dot, Line, TriangleDown, TriangleUp }
 
+    // The stand-in base draws no plots, so a plot keeps only its name and width.
     public class Stroke
     {
-        public Stroke(Brush brush, float width) { Brush = brush; Width = width; }
+        public Stroke(Brush brush, float width) { Width = width; }
 
-        public Brush Brush { get; private set; }
         public float Width { get; private set; }
     }
 
     public class Plot
     {
-        public Plot(Stroke stroke, PlotStyle plotStyle, string name)
-        {
-            Brush = stroke.Brush; Width = stroke.Width; PlotStyle = plotStyle; Name = name;
-        }
+        public Plot(Stroke stroke, PlotStyle plotStyle, string name) { Width = stroke.Width; Name = name; }
 
-        public Brush Brush { get; set; }
-        public float Width { get; set; }
-        public PlotStyle PlotStyle { get; set; }
-        public string Name { get; set; }
+        public float Width { get; private set; }
+        public string Name { get; private set; }
     }
 
     /// <summary>Keeps a solid colour in a workspace as "#AARRGGBB" text.</summary>
@@ -92,18 +87,18 @@ namespace NinjaTrader.Gui.Chart
     /// <summary>Maps prices linearly over the panel, MaxValue at its top and MinValue at its bottom.</summary>
     public class ChartScale
     {
+        private readonly double minValue, maxValue;
+
         public ChartScale(ChartPanel panel, double minValue, double maxValue)
         {
-            Panel = panel; MinValue = minValue; MaxValue = maxValue;
+            Panel = panel; this.minValue = minValue; this.maxValue = maxValue;
         }
 
         public ChartPanel Panel { get; private set; }
-        public double MinValue { get; private set; }
-        public double MaxValue { get; private set; }
 
         public float GetYByValue(double value)
         {
-            return (float)(Panel.Y + Panel.H * (MaxValue - value) / (MaxValue - MinValue));
+            return (float)(Panel.Y + Panel.H * (maxValue - value) / (maxValue - minValue));
         }
     }
 }

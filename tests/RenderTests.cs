@@ -27,14 +27,12 @@ public class RenderTests
 
     static int Bar(float x) { return (int)Math.Round(x / Control.BarSpacing) - 1; }
 
-    static string Colour(Shape s) { SharpDX.Color c = s.Brush.Color; return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", c.A, c.R, c.G, c.B); }
-
     // "geometry"/"ellipse" at bar, below or above the bar (by the tip or centre against the bar's low), colour
     static string Marker(TSTrendScalper ind, Shape s)
     {
         int bar = Bar(s.Points[0].X);
         bool below = s.Points[0].Y > new ChartScale(ind.ChartPanel, 100, 125).GetYByValue(ind.Bars.GetLow(bar));
-        return string.Format("{0} {1} {2} {3}", s.Kind, bar, below ? "below" : "above", Colour(s));
+        return string.Format("{0} {1} {2} {3}", s.Kind, bar, below ? "below" : "above", s.Brush);
     }
 
     [Fact]
@@ -44,7 +42,7 @@ public class RenderTests
         Shape[] shapes = Render(ind);
         Shape[] runs = shapes.Where(s => s.Kind == "rectangle").ToArray();
         Assert.Equal(new[] { "81-81 #3C4682B4", "96-96 #3CFF8C00" },      // opacity 60, long then short colour
-            runs.Select(s => string.Format("{0}-{1} {2}", Bar(s.Points[0].X + 5), Bar(s.Points[1].X - 5), Colour(s))));
+            runs.Select(s => string.Format("{0}-{1} {2}", Bar(s.Points[0].X + 5), Bar(s.Points[1].X - 5), s.Brush)));
         Assert.All(runs, s => Assert.Equal((0f, 400f), (s.Points[0].Y, s.Points[1].Y)));
         Assert.Equal(new[] { "geometry 81 below #FF4682B4", "geometry 96 above #FFFF8C00" },
             shapes.Where(s => s.Kind != "rectangle").Select(s => Marker(ind, s)));
@@ -72,9 +70,9 @@ public class RenderTests
         ind.BackgroundOpacity = 120;
         Shape[] shapes = Render(ind);
         Assert.True(first.IsDisposed);
-        Assert.Equal("#784682B4", Colour(shapes[0]));
+        Assert.Equal("#784682B4", shapes[0].Brush.ToString());
         ind.LongColorSerializable = "#FF102030";
-        Assert.Equal("#78102030", Colour(Render(ind)[0]));
+        Assert.Equal("#78102030", Render(ind)[0].Brush.ToString());
     }
 
     [Fact]
