@@ -1,6 +1,6 @@
 // Stand-in for the part of the trading platform that loads an indicator and feeds it bars: not that code.
 // The platform does not run on Linux; this base runs the same lifecycle (SetDefaults, DataLoaded, then one
-// OnBarUpdate a bar through Update()) for a host such as example/.
+// OnBarUpdate a bar through Update(), or one a tick under a per-tick calculation) for a host such as example/.
 using System;
 using System.Collections.Generic;
 using System.Windows.Media;
@@ -12,7 +12,7 @@ namespace NinjaTrader.NinjaScript
 {
     public enum State { SetDefaults, DataLoaded }
 
-    public enum Calculate { OnBarClose }
+    public enum Calculate { OnBarClose, OnEachTick }
 
     public enum MaximumBarsLookBack { Infinite }
 
@@ -67,10 +67,32 @@ namespace NinjaTrader.NinjaScript
 
         public int CurrentBar { get; set; } = -1;
 
+        /// <summary>Ticks played so far: a change tells an indicator that the bar it reached is still forming.</summary>
+        public int Ticks { get; private set; }
+
         public void Add(DateTime time, double open, double high, double low, double close)
         {
             times.Add(time);
             prices.Add(new[] { open, high, low, close });
+        }
+
+        /// <summary>
+        /// Plays a loaded bar as four ticks, calling back after each: the open, the extreme away from the close
+        /// (the low of a rising bar), the other extreme, then the close. The bar ends as it was loaded.
+        /// </summary>
+        public void Replay(int index, Action tick)
+        {
+            double[] bar = prices[index], loaded = (double[])bar.Clone();
+            bool rising = loaded[3] > loaded[0];
+            bar[1] = bar[2] = loaded[0];
+            foreach (double price in new[] { loaded[0], rising ? loaded[2] : loaded[1], rising ? loaded[1] : loaded[2], loaded[3] })
+            {
+                bar[1] = Math.Max(bar[1], price);
+                bar[2] = Math.Min(bar[2], price);
+                bar[3] = price;
+                Ticks++;
+                tick();
+            }
         }
 
         public DateTime GetTime(int index) { return times[index]; }
@@ -117,22 +139,37 @@ namespace NinjaTrader.NinjaScript.Indicators
 
         protected virtual void OnBarUpdate() { }
 
+        private int ticksSeen;
+
         /// <summary>
         /// Runs OnBarUpdate once for each bar not yet processed, up to the bar the platform has reached
-        /// (for an indicator that another one created, up to its owner's current bar).
+        /// (for an indicator that another one created, up to its owner's current bar). Under a per-tick
+        /// calculation each bar is played as ticks, one call a tick; an indicator that another one created
+        /// runs its current bar again after each new tick.
         /// </summary>
         public void Update()
         {
             int target = owner != null ? owner.CurrentBar : Bars.CurrentBar;
+            if (owner != null && ticksSeen != Bars.Ticks && CurrentBar == target)
+                CurrentBar--;
+            ticksSeen = Bars.Ticks;
             while (CurrentBar < target)
             {
                 CurrentBar++;
-                Open[0] = Bars.GetOpen(CurrentBar);
-                High[0] = Bars.GetHigh(CurrentBar);
-                Low[0] = Bars.GetLow(CurrentBar);
-                Close[0] = Bars.GetClose(CurrentBar);
-                OnBarUpdate();
+                if (owner == null && Calculate != Calculate.OnBarClose)
+                    Bars.Replay(CurrentBar, RunBar);
+                else
+                    RunBar();
             }
+        }
+
+        private void RunBar()
+        {
+            Open[0] = Bars.GetOpen(CurrentBar);
+            High[0] = Bars.GetHigh(CurrentBar);
+            Low[0] = Bars.GetLow(CurrentBar);
+            Close[0] = Bars.GetClose(CurrentBar);
+            OnBarUpdate();
         }
 
         // --- settings ----------------------------------------------------------
