@@ -179,10 +179,19 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
             // longPrev/shortPrev shift only on the first call for a bar index. Repeated calls on
             // the same bar re-evaluate against the previous bar's final state instead of their
             // own.
+            // The Trend Scalper pivot state is likewise put back to where it stood before the bar,
+            // so a later tick compares its pivot with the previous one, not with itself.
             bool newBar = CurrentBar != lastEvalBar;
             if (newBar)
             {
                 lastEvalBar = CurrentBar;
+                tsBarStart = (tsLastPivotLow, tsLastPivotLowBar, tsLastGreenClose, tsLastGreenSize, tsHighSincePivotLow,
+                              tsLastPivotHigh, tsLastPivotHighBar, tsLastRedClose, tsLastRedSize, tsLowSincePivotHigh);
+            }
+            else
+            {
+                (tsLastPivotLow, tsLastPivotLowBar, tsLastGreenClose, tsLastGreenSize, tsHighSincePivotLow,
+                 tsLastPivotHigh, tsLastPivotHighBar, tsLastRedClose, tsLastRedSize, tsLowSincePivotHigh) = tsBarStart;
             }
             // Both updates must run before EvaluateLong/EvaluateShort, which read tmTrend, tmDir
             // and tsSignal at index 0 for this bar.
@@ -863,6 +872,8 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
         private int tsLastPivotLowBar = -1;
         private double tsLastPivotHigh = double.NaN;                 // higher high of the last green-then-red pair
         private int tsLastPivotHighBar = -1;
+        // all the Trend Scalper pivot state as it stood before the current bar
+        private (double, int, double, double, double, double, int, double, double, double) tsBarStart;
 
         private int lastEvalBar = -1;
 

@@ -79,9 +79,11 @@ public class IndicatorTests
     [Theory]
     [InlineData(false, 1)]
     [InlineData(true, -1)]
-    public void ScalperSignalsHigherLowAndLowerHigh(bool mirrored, double signal)
+    [InlineData(false, 1, "Calculate=OnEachTick")]     // the signal bar's later ticks keep it
+    [InlineData(true, -1, "Calculate=OnEachTick")]
+    public void ScalperSignalsHigherLowAndLowerHigh(bool mirrored, double signal, params string[] settings)
     {
-        TSTrendScalper ind = Host.Run(Host.Create(), Host.Bars(mirrored ? Host.Mirror(HigherLow) : HigherLow));
+        TSTrendScalper ind = Host.Run(Host.Create(settings), Host.Bars(mirrored ? Host.Mirror(HigherLow) : HigherLow));
         Assert.Equal(new[] { 0, 0, 0, signal }, Host.Column(ind.ScalperSignal, 4));
     }
 
