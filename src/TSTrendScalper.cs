@@ -202,7 +202,7 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
             LongEntrySignal[0] = ShortEntrySignal[0] = 0;
             LongExitSignal[0]  = ShortExitSignal[0]  = 0;
             LongFilterOn[0]    = ShortFilterOn[0]    = 0;
-            for (int p = PRICE_LONG_ENTRY; p <= PRICE_SHORT_FILTER; p++)
+            for (int p = PLOT_LONG_ENTRY; p <= PLOT_SHORT_FILTER; p++)
                 SetSignalPlot(p, 0);
             bgState[0] = 0;
 
@@ -229,10 +229,10 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
             LongFilterOn[0]     = longNow ? 1 : 0;
             ShortFilterOn[0]    = shortNow ? 1 : 0;
 
-            SetSignalPlot(PRICE_LONG_ENTRY,  longStart  ? 1  : 0);
-            SetSignalPlot(PRICE_SHORT_ENTRY, shortStart ? -1 : 0);
-            SetSignalPlot(PRICE_LONG_FILTER,  longNow  ? 1  : 0);
-            SetSignalPlot(PRICE_SHORT_FILTER, shortNow ? -1 : 0);
+            SetSignalPlot(PLOT_LONG_ENTRY,  longStart  ? 1  : 0);
+            SetSignalPlot(PLOT_SHORT_ENTRY, shortStart ? -1 : 0);
+            SetSignalPlot(PLOT_LONG_FILTER,  longNow  ? 1  : 0);
+            SetSignalPlot(PLOT_SHORT_FILTER, shortNow ? -1 : 0);
 
             // With ExitOnLastTrueBar the exit is written one bar back, on the last bar where the
             // filter was still on (bar 12 in the example above).
@@ -244,14 +244,14 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
                     LongExitSignal[exitIdx] = 1;
                     // Exit plot values keep the entry sign convention: +1 for the long side, -1
                     // for the short side.
-                    Values[PRICE_LONG_EXIT][exitIdx] = 1;
-                    PlotBrushes[PRICE_LONG_EXIT][exitIdx] = Brushes.Transparent;
+                    Values[PLOT_LONG_EXIT][exitIdx] = 1;
+                    PlotBrushes[PLOT_LONG_EXIT][exitIdx] = Brushes.Transparent;
                 }
                 if (shortStop)
                 {
                     ShortExitSignal[exitIdx] = 1;
-                    Values[PRICE_SHORT_EXIT][exitIdx] = -1;
-                    PlotBrushes[PRICE_SHORT_EXIT][exitIdx] = Brushes.Transparent;
+                    Values[PLOT_SHORT_EXIT][exitIdx] = -1;
+                    PlotBrushes[PLOT_SHORT_EXIT][exitIdx] = Brushes.Transparent;
                 }
             }
 
@@ -286,7 +286,7 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
                 tmTrend[0] = Close[0];
                 tmColor[0] = 0;
                 tmDir[0] = 0;
-                Values[PRICE_TREND_MAGIC].Reset();
+                Values[PLOT_TREND_MAGIC].Reset();
                 return;
             }
 
@@ -326,12 +326,12 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
 
             if (ShowTrendLine)
             {
-                Values[PRICE_TREND_MAGIC][0] = tmTrend[0];
-                PlotBrushes[PRICE_TREND_MAGIC][0] = (tmColor[0] == 1) ? TmBullBrush : TmBearBrush;
+                Values[PLOT_TREND_MAGIC][0] = tmTrend[0];
+                PlotBrushes[PLOT_TREND_MAGIC][0] = (tmColor[0] == 1) ? TmBullBrush : TmBearBrush;
             }
             else
             {
-                Values[PRICE_TREND_MAGIC].Reset();
+                Values[PLOT_TREND_MAGIC].Reset();
             }
         }
 
@@ -620,12 +620,12 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
                 RenderTarget.AntialiasMode = SharpDX.Direct2D1.AntialiasMode.PerPrimitive;
 
                 float gap = Math.Max(0, MarkerGap);
-                float wLe = Math.Max(1, Plots[PRICE_LONG_ENTRY].Width);
-                float wSe = Math.Max(1, Plots[PRICE_SHORT_ENTRY].Width);
-                float wLx = Math.Max(1, Plots[PRICE_LONG_EXIT].Width);
-                float wSx = Math.Max(1, Plots[PRICE_SHORT_EXIT].Width);
-                float wLF = Math.Max(1, Plots[PRICE_LONG_FILTER].Width);
-                float wSF = Math.Max(1, Plots[PRICE_SHORT_FILTER].Width);
+                float wLe = Math.Max(1, Plots[PLOT_LONG_ENTRY].Width);
+                float wSe = Math.Max(1, Plots[PLOT_SHORT_ENTRY].Width);
+                float wLx = Math.Max(1, Plots[PLOT_LONG_EXIT].Width);
+                float wSx = Math.Max(1, Plots[PLOT_SHORT_EXIT].Width);
+                float wLF = Math.Max(1, Plots[PLOT_LONG_FILTER].Width);
+                float wSF = Math.Max(1, Plots[PLOT_SHORT_FILTER].Width);
 
                 for (int i = Math.Max(0, ChartBars.FromIndex); i <= last; i++)
                 {
@@ -878,13 +878,13 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
         private int lastEvalBar = -1;
 
         // plot indices
-        private const int PRICE_TREND_MAGIC    = 6;
-        private const int PRICE_LONG_ENTRY     = 0;
-        private const int PRICE_SHORT_ENTRY    = 1;
-        private const int PRICE_LONG_EXIT      = 2;
-        private const int PRICE_SHORT_EXIT     = 3;
-        private const int PRICE_LONG_FILTER    = 4;
-        private const int PRICE_SHORT_FILTER   = 5;
+        private const int PLOT_TREND_MAGIC    = 6;
+        private const int PLOT_LONG_ENTRY     = 0;
+        private const int PLOT_SHORT_ENTRY    = 1;
+        private const int PLOT_LONG_EXIT      = 2;
+        private const int PLOT_SHORT_EXIT     = 3;
+        private const int PLOT_LONG_FILTER    = 4;
+        private const int PLOT_SHORT_FILTER   = 5;
 
         // cache key for the background brushes - recreated only when opacity/colours change
         private int bgBrushKey = int.MinValue;
