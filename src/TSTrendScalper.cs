@@ -368,7 +368,7 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
             // Half a tick of tolerance for price comparisons. Example: TickSize 0.25 gives 0.125,
             // so a pivot must be more than 0.125 higher to count, and the run limit gets 0.125 of
             // slack.
-            double tick = TickSize * 0.5;
+            double halfTick = TickSize * 0.5;
 
             // track the new extreme over candles AFTER the pivot one
             if (tsLastPivotLowBar >= 0 && CurrentBar > tsLastPivotLowBar)
@@ -396,8 +396,8 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
                     // and price has not run more than Reward:Risk x the previous
                     // reversal candle above that candle's close
                     if (!double.IsNaN(tsLastPivotLow)
-                        && pivotLow - tsLastPivotLow > tick
-                        && tsHighSincePivotLow - tsLastGreenClose <= TsRewardRisk * tsLastGreenSize + tick)
+                        && pivotLow - tsLastPivotLow > halfTick
+                        && tsHighSincePivotLow - tsLastGreenClose <= TsRewardRisk * tsLastGreenSize + halfTick)
                     { tsSignal[0] = 1; }
 
                     // Pivot state is replaced on every qualifying pair, signalled or not. Each
@@ -423,8 +423,8 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
                     // and price has not run more than Reward:Risk x the previous
                     // reversal candle below that candle's close
                     if (!double.IsNaN(tsLastPivotHigh)
-                        && tsLastPivotHigh - pivotHigh > tick
-                        && tsLastRedClose - tsLowSincePivotHigh <= TsRewardRisk * tsLastRedSize + tick)
+                        && tsLastPivotHigh - pivotHigh > halfTick
+                        && tsLastRedClose - tsLowSincePivotHigh <= TsRewardRisk * tsLastRedSize + halfTick)
                     { tsSignal[0] = -1; }
 
                     tsLastPivotHigh = pivotHigh;
