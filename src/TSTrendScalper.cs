@@ -572,10 +572,9 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
                 // neighbouring bars join exactly, so a contiguous run never leaves a seam.
                 if (ColorBackground && !IsInHitTest && last >= firstVisible)
                 {
-                    int start = Math.Max(0, firstVisible);
                     // bar width from the chart itself, so it tracks the bar spacing
-                    float w = last > start
-                        ? Math.Abs(chartControl.GetXByBarIndex(ChartBars, start + 1) - chartControl.GetXByBarIndex(ChartBars, start))
+                    float w = last > firstVisible
+                        ? Math.Abs(chartControl.GetXByBarIndex(ChartBars, firstVisible + 1) - chartControl.GetXByBarIndex(ChartBars, firstVisible))
                         : 6f;
                     if (w < 1f) w = 1f;
                     float half = w / 2f;
@@ -584,12 +583,12 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
 
                     var savedBgAA = RenderTarget.AntialiasMode;
                     RenderTarget.AntialiasMode = SharpDX.Direct2D1.AntialiasMode.Aliased;
-                    int cur = 0; int startIdx = start;
+                    int cur = 0; int startIdx = firstVisible;
                     // Run-length pass with one rectangle per contiguous run of the same state. The
                     // extra step at last + 1 reads state 0, which closes and paints the final run.
                     // Example: states 1,1,2,0 give one long rectangle over two bars, then one
                     // short rectangle.
-                    for (int i = start; i <= last + 1; i++)
+                    for (int i = firstVisible; i <= last + 1; i++)
                     {
                         int s = i <= last ? bgState.GetValueAt(i) : 0;
                         if (s != cur)
@@ -666,10 +665,9 @@ namespace NinjaTrader.NinjaScript.Indicators.DorleBex
             // The triangle's base is 1.2 x size wide and its height equals size. The tip sits at
             // the edge nearest the bar and points toward it.
             float half = size * 0.6f;
-            float h = size;
             var tip = new SharpDX.Vector2(x, edge);
-            var a = new SharpDX.Vector2(x - half, up ? edge + h : edge - h);
-            var b = new SharpDX.Vector2(x + half, up ? edge + h : edge - h);
+            var a = new SharpDX.Vector2(x - half, up ? edge + size : edge - size);
+            var b = new SharpDX.Vector2(x + half, up ? edge + size : edge - size);
 
             using (var geo = new SharpDX.Direct2D1.PathGeometry(NinjaTrader.Core.Globals.D2DFactory))
             {
